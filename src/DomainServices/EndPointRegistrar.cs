@@ -30,7 +30,7 @@ namespace QuasaVik.DomainServices
         public EndPointRegistrationResponse Register(EndPointRegistrationRequest request)
         {
             //request registration details from endpoint
-            return new HttpRegistrar("https://epreg.registration.example").Register(request);
+            return new HttpRegistrar(Environment.GetEnvironmentVariable("REGISTRATION_URL") ?? "https://epreg.registration.example").Register(request);
         }
         /// <summary>
         /// Broker-based registration: checks the reply topic with a loopback, then sends the

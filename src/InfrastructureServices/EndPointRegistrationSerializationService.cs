@@ -1,4 +1,4 @@
-using CloudStairsMessaging.InfrastructureServices.Security;
+using GaltaNorMessaging.InfrastructureServices.Security;
 using QuasaVik.Model.EndPointRegistration;
 using System;
 using System.IO;
