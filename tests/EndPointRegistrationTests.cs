@@ -2,8 +2,10 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
+using CloudStairsEndPointCore.Infrastructure;
 using GaltaNorMessaging.InfrastructureServices.Security;
 using QuasaVik.ApplicationServices;
+using QuasaVik.DomainServices;
 using QuasaVik.InfrastructureServices;
 using QuasaVik.Model.EndPointRegistration;
 using QuasaVik.Resources;
@@ -94,6 +96,27 @@ namespace QuasaVik.Tests
             var read = serializer.ResponseFromPublicString(xml, "secret");
             Assert.Equal(new[] { "broker", "8883", "user", "password" }, new[] { read.MessagingHost, read.MessagingPort, read.MessagingUserName, read.MessagingUserPassword });
             Assert.ThrowsAny<Exception>(() => serializer.ResponseFromPublicString(xml, "another"));
+        }
+
+        /// <summary>
+        /// A broker that takes every message and delivers none back.
+        /// </summary>
+        class SilentTransport : ITransportService
+        {
+            public void ExplicitConnect() { }
+            public void ListenOnMessages(string topic, Action<string> onMessage, TimeSpan? timeout = null) { }
+            public void SendMessage(string topic, string message) { }
+            public void Dispose() { }
+        }
+
+        [Fact]
+        public async Task MessagingRegistrationTimesOutWhenTheLoopbackNeverComesBack()
+        {
+            var registrar = new EndPointRegistrar(_ => new SilentTransport(), new EndPointRegistrationSerializationService(new PasswordBasedEncryptDescryptService()));
+            var registration = Task.Run(() => registrar.RegisterMessaging(new EndPointRegistrationRequest { Token = "token-1", EndPointId = "ep-1", ClientVersion = new Version(1, 0) }));
+
+            Assert.Same(registration, await Task.WhenAny(registration, Task.Delay(30000)));
+            Assert.IsType<TimeoutException>(registration.Exception.InnerException);
         }
     }
 }

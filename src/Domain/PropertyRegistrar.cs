@@ -34,8 +34,8 @@ namespace QuasaVik.Domain
                 // The listener is set up before sending so an early reply is not lost.
                 ts.ListenOnMessages(request.ResponseTopic, (String responseXml) =>
                 {
-                    // A second reply on the topic would make SetResult throw.
-                    tcs.SetResult(responseXml);
+                    // A second reply on the topic is dropped.
+                    tcs.TrySetResult(responseXml);
                 }
                 , timeout: new TimeSpan(0, 0, 10));
 

@@ -69,16 +69,19 @@ namespace QuasaVik.DomainServices
 
                 Trace.TraceInformation("Sending testReady");
                 // Sends "testReady" to itself to confirm the subscription is live before the real
-                // request goes out; this wait has no timeout.
-                handleResponse = testReadyResponse.SetResult;
+                // request goes out; a loopback that never comes back ends in a timeout.
+                handleResponse = (r) => testReadyResponse.TrySetResult(r);
                 transportS.SendMessage(request.ResponseTopic, "testReady");
-                var res = testReadyResponse.Task.Result;
+                if (!testReadyResponse.Task.Wait(10000))
+                {
+                    throw new TimeoutException("testReady");
+                }
 
                 //serialize request to public string ( xml wire format)
                 String publicRequestString = _endPointRegistrationSerializer.RequestToPublicString(request);
                 Trace.TraceInformation("Sending registerEndPoint request for " + request.EndPointId);
                 // send it 
-                handleResponse = endPointRegistrationServiceResponseTS.SetResult;
+                handleResponse = (r) => endPointRegistrationServiceResponseTS.TrySetResult(r);
                 transportS.SendMessage("cloudstairs/public/registerEndPoint", publicRequestString);
 
                 //wait for response here
