@@ -33,9 +33,9 @@ namespace QuasaVik.Domain
 
         private String Sha256(String data)
         {
-            using (System.Security.Cryptography.SHA256 md5Hasher = System.Security.Cryptography.SHA256.Create())
+            using (System.Security.Cryptography.SHA256 sha256Hasher = System.Security.Cryptography.SHA256.Create())
             {
-                var ret = Convert.ToBase64String(md5Hasher.ComputeHash(System.Text.Encoding.Unicode.GetBytes(data))).Replace('/', '_').Replace('+', '~');
+                var ret = Convert.ToBase64String(sha256Hasher.ComputeHash(System.Text.Encoding.Unicode.GetBytes(data))).Replace('/', '_').Replace('+', '~');
                 return ret;
             }
         }

@@ -13,12 +13,12 @@ namespace QuasaVik.Domain
     internal class PropertyRegistrar
     {
         readonly Func<ITransportService> _transportServiceFactory;
-        readonly PropertyRegistrationSerializationService _endPointRegistrationSerializer;
+        readonly PropertyRegistrationSerializationService _propertyRegistrationSerializer;
 
         public PropertyRegistrar(Func<ITransportService> transportServiceFactory, PropertyRegistrationSerializationService propertyRegistrationSerializer)
         {
             _transportServiceFactory = transportServiceFactory;
-            _endPointRegistrationSerializer = propertyRegistrationSerializer;
+            _propertyRegistrationSerializer = propertyRegistrationSerializer;
         }
 
 
@@ -39,7 +39,7 @@ namespace QuasaVik.Domain
                 }
                 , timeout: new TimeSpan(0, 0, 10));
 
-                String publicRequestString = _endPointRegistrationSerializer.RequestToPublicString(request);
+                String publicRequestString = _propertyRegistrationSerializer.RequestToPublicString(request);
 
                 // send it 
                 ts.SendMessage("cloudstairs/public/registerProperty", publicRequestString);
@@ -50,7 +50,7 @@ namespace QuasaVik.Domain
                     throw new TimeoutException("registration");
                 }
 
-                return _endPointRegistrationSerializer.ResponseFromPublicString(tcs.Task.Result);
+                return _propertyRegistrationSerializer.ResponseFromPublicString(tcs.Task.Result);
             }
 
         }

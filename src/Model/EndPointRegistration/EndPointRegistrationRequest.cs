@@ -50,11 +50,11 @@ namespace QuasaVik.Model.EndPointRegistration
 
         private String Sha256(String data)
         {
-            using (System.Security.Cryptography.SHA256 SHA256 = System.Security.Cryptography.SHA256.Create())
+            using (System.Security.Cryptography.SHA256 sha256Hasher = System.Security.Cryptography.SHA256.Create())
             {
                 // Hashes the UTF-16 bytes of the token, then swaps '/' for '_' and '+' for '~' so
                 // the result can sit in a topic or user name; '=' padding is kept.
-                var ret = Convert.ToBase64String(SHA256.ComputeHash(System.Text.Encoding.Unicode.GetBytes(data))).Replace('/', '_').Replace('+', '~');
+                var ret = Convert.ToBase64String(sha256Hasher.ComputeHash(System.Text.Encoding.Unicode.GetBytes(data))).Replace('/', '_').Replace('+', '~');
                 return ret;
             }
         }
