@@ -35,16 +35,14 @@ namespace QuasaVik.Domain
         {
             using (System.Security.Cryptography.SHA256 sha256Hasher = System.Security.Cryptography.SHA256.Create())
             {
-                var ret = Convert.ToBase64String(sha256Hasher.ComputeHash(System.Text.Encoding.Unicode.GetBytes(data))).Replace('/', '_').Replace('+', '~');
-                return ret;
+                return Convert.ToBase64String(sha256Hasher.ComputeHash(System.Text.Encoding.Unicode.GetBytes(data))).Replace('/', '_').Replace('+', '~');
             }
         }
         private String Md5(String data)
         {
             using (System.Security.Cryptography.MD5 md5Hasher = System.Security.Cryptography.MD5.Create())
             {
-                var ret = Convert.ToBase64String(md5Hasher.ComputeHash(System.Text.Encoding.Unicode.GetBytes(data))).Replace('/', '_').Replace('+', '~');
-                return ret;
+                return Convert.ToBase64String(md5Hasher.ComputeHash(System.Text.Encoding.Unicode.GetBytes(data))).Replace('/', '_').Replace('+', '~');
             }
         }
     }

@@ -25,17 +25,14 @@ namespace QuasaVik.InfrastructureServices
             // the XML.
             EndPointRegistrationRequestDTO ep = new EndPointRegistrationRequestDTO { TokenSha256 = request.TokenSha256, ClientVersion = request.ClientVersion, EndPointId = request.EndPointId, EndPointPublicCertificate = request.EndPointPublicCertificate, ResponseTopic = request.ResponseTopic };
 
-            string regRequestXml = ToXml(ep);
-            return regRequestXml;
+            return ToXml(ep);
         }
 
         public EndPointRegistrationRequest RequestFromPublicString(string requestXml)
         {
             EndPointRegistrationRequestDTO ep = FromXml<EndPointRegistrationRequestDTO>(requestXml);
 
-            var request = new EndPointRegistrationRequest { ClientVersion = ep.ClientVersion, EndPointId = ep.EndPointId, EndPointPublicCertificate = ep.EndPointPublicCertificate, TokenSha256 = ep.TokenSha256, ResponseTopic = ep.ResponseTopic };
-
-            return request;
+            return new EndPointRegistrationRequest { ClientVersion = ep.ClientVersion, EndPointId = ep.EndPointId, EndPointPublicCertificate = ep.EndPointPublicCertificate, TokenSha256 = ep.TokenSha256, ResponseTopic = ep.ResponseTopic };
         }
 
         public String ResponseToPublicString(EndPointRegistrationResponse response, String responseEncryptionSecret)
@@ -51,8 +48,7 @@ namespace QuasaVik.InfrastructureServices
                 MessagingUserPasswordEncrypted = encrypt(response.MessagingUserPassword),
                 MessagingPortEncrypted = encrypt(response.MessagingPort)
             };
-            String resp = ToXml(erresp);
-            return resp;
+            return ToXml(erresp);
         }
 
         public EndPointRegistrationResponse ResponseFromPublicString(string responseXml, string responseEncryptionSecret)
@@ -62,14 +58,13 @@ namespace QuasaVik.InfrastructureServices
             Func<string, string> decrypt = (String cipher) => this._encryptService.Decrypt(Convert.FromBase64String(cipher), responseEncryptionSecret);
 
             var ep = FromXml<EndPointRegistrationResponseDTO>(responseXml);
-            var erresp = new EndPointRegistrationResponse
+            return new EndPointRegistrationResponse
             {
                 MessagingHost = decrypt(ep.MessagingHostEncrypted),
                 MessagingUserName = decrypt(ep.MessagingUserNameEncrypted),
                 MessagingUserPassword = decrypt(ep.MessagingUserPasswordEncrypted),
                 MessagingPort = decrypt(ep.MessagingPortEncrypted)
             };
-            return erresp;
         }
 
         T FromXml<T>(string objectXml)

@@ -15,8 +15,7 @@ namespace QuasaVik.InfrastructureServices
         {
             PropertyRegistrationRequestDTO rrdto = new PropertyRegistrationRequestDTO { CustomerProperties = request.CustomerProperties, Mode = request.Mode.ToString(), EndPointId = request.EndPointId, ResponseTopic = request.ResponseTopic };
 
-            string regRequestXml = ToXml(rrdto);
-            return regRequestXml;
+            return ToXml(rrdto);
         }
 
         public PropertyRegistrationRequest RequestFromPublicString(string requestXml)
@@ -24,24 +23,20 @@ namespace QuasaVik.InfrastructureServices
             var rrdto = FromXml<PropertyRegistrationRequestDTO>(requestXml);
             // Enum.Parse throws when Mode is missing or not a RegistrationMode name, and the
             // constructor throws when EndPointId is empty.
-            var request = new PropertyRegistrationRequest(rrdto.EndPointId, (PropertyRegistrationRequest.RegistrationMode)Enum.Parse(typeof(PropertyRegistrationRequest.RegistrationMode), rrdto.Mode), rrdto.CustomerProperties) { ResponseTopic = rrdto.ResponseTopic };
-
-            return request;
+            return new PropertyRegistrationRequest(rrdto.EndPointId, (PropertyRegistrationRequest.RegistrationMode)Enum.Parse(typeof(PropertyRegistrationRequest.RegistrationMode), rrdto.Mode), rrdto.CustomerProperties) { ResponseTopic = rrdto.ResponseTopic };
         }
 
         public string ResponseToPublicString(PropertyRegistrationResponse response)
         {
             PropertyRegistrationResponseDTO prdto = new PropertyRegistrationResponseDTO { CustomerProperties = response.CustomerProperties };
-            String resp = ToXml(prdto);
-            return resp;
+            return ToXml(prdto);
         }
 
         public PropertyRegistrationResponse ResponseFromPublicString(string responseXml)
         {
             var prdto = FromXml<PropertyRegistrationResponseDTO>(responseXml);
             // A null dictionary from the wire becomes an empty one.
-            PropertyRegistrationResponse rep = new PropertyRegistrationResponse(prdto.CustomerProperties);
-            return rep;
+            return new PropertyRegistrationResponse(prdto.CustomerProperties);
         }
 
         T FromXml<T>(string objectXml)

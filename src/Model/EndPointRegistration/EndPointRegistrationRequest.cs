@@ -54,16 +54,14 @@ namespace QuasaVik.Model.EndPointRegistration
             {
                 // Hashes the UTF-16 bytes of the token, then swaps '/' for '_' and '+' for '~' so
                 // the result can sit in a topic or user name; '=' padding is kept.
-                var ret = Convert.ToBase64String(sha256Hasher.ComputeHash(System.Text.Encoding.Unicode.GetBytes(data))).Replace('/', '_').Replace('+', '~');
-                return ret;
+                return Convert.ToBase64String(sha256Hasher.ComputeHash(System.Text.Encoding.Unicode.GetBytes(data))).Replace('/', '_').Replace('+', '~');
             }
         }
         private String Md5(String data)
         {
             using (System.Security.Cryptography.MD5 md5Hasher = System.Security.Cryptography.MD5.Create())
             {
-                var ret = Convert.ToBase64String(md5Hasher.ComputeHash(System.Text.Encoding.Unicode.GetBytes(data))).Replace('/', '_').Replace('+', '~');
-                return ret;
+                return Convert.ToBase64String(md5Hasher.ComputeHash(System.Text.Encoding.Unicode.GetBytes(data))).Replace('/', '_').Replace('+', '~');
             }
         }
 
